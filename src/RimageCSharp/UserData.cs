@@ -10,7 +10,7 @@ namespace RimageCSharp
 		/// <summary>
 		/// User configured host name.
 		/// </summary>
-		public const string USER_HOST = "discserver.example";
+		public const string USER_HOST = "localhost";
 
 		// Change this number to your port number.
 		/// <summary>
@@ -18,12 +18,12 @@ namespace RimageCSharp
 		/// </summary>
 		public const string USER_PORT = "2506";
 
-		// This example points to the sample/Rimage/XML folder that was created when you installed the Rimage API.
+		// This points to the stand-in server's XML folder, relative to the repository root, from which the program starts.
 		// If you have moved the XML folder, then you should change the path to the correct path.
 		/// <summary>
 		/// Working folder for C#.
 		/// </summary>
-		public const string WORKING_FOLDER = "File:///C:/Program Files/RimageSDK/ApiSdk/Samples/Rimage/XML/";
+		public const string WORKING_FOLDER = "stubs/XML/";
 
 		/// <summary>
 		/// ORDER ID.
