@@ -59,7 +59,7 @@ namespace Rimage.Client.Api
 
 		private TcpClient m_client;
 		private StreamWriter m_writer;
-		private readonly BlockingCollection<string> m_events = new BlockingCollection<string>();
+		private readonly BlockingCollection<Action> m_events = new BlockingCollection<Action>();
 		private readonly BlockingCollection<string> m_answers = new BlockingCollection<string>();
 		private readonly object m_requestLock = new object();
 
@@ -128,11 +128,15 @@ namespace Rimage.Client.Api
 				string line;
 				while ((line = reader.ReadLine()) != null)
 				{
-					string name = Root(line).Name;
-					if (name.EndsWith("Status") || name.EndsWith("Dialog"))
-						m_events.Add(line);
+					string message = line;
+					XmlElement root = Root(message);
+					if (root.Name.EndsWith("Dialog"))
+						m_events.Add(() => CServerManager.GetInstance().OnServerAlert(message));
+					else if (root.Name.EndsWith("Status"))
+						m_events.Add(() => COrderManager.GetInstance().OnStatus(
+							root.Name.Substring(0, root.Name.Length - "Status".Length), root.GetAttribute("OrderId"), message));
 					else
-						m_answers.Add(line);
+						m_answers.Add(message);
 				}
 			}
 			catch (IOException)
@@ -148,15 +152,8 @@ namespace Rimage.Client.Api
 
 		private void Dispatch()
 		{
-			foreach (string message in m_events.GetConsumingEnumerable())
-			{
-				XmlElement root = Root(message);
-				if (root.Name.EndsWith("Dialog"))
-					CServerManager.GetInstance().OnServerAlert(message);
-				else
-					COrderManager.GetInstance().OnStatus(root.Name.Substring(0, root.Name.Length - "Status".Length),
-						root.GetAttribute("OrderId"), message);
-			}
+			foreach (Action dispatch in m_events.GetConsumingEnumerable())
+				dispatch();
 		}
 	}
 
