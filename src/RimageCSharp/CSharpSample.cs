@@ -94,10 +94,9 @@ namespace RimageCSharp
 			{
 				document.Load(reader);
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
-				if (e.Message.Equals("Validating XML error"))
-					document = null;
+				document = null;
 			}
 			return document;
 		}
@@ -220,7 +219,7 @@ namespace RimageCSharp
 			att = document.CreateAttribute("VolName");
 			att.Value = UserData.VOLUME_ID;
 			node2.Attributes.SetNamedItem(att);
-			if(ParseXML(document.OuterXml) == null)
+			if(ParseXML(ResetDTD(document.OuterXml)) == null)
 			{
 				Console.WriteLine("Validating created Image Order XML failed. Shut down in 5 seconds.");
 				Thread.Sleep(5000);
@@ -280,6 +279,7 @@ namespace RimageCSharp
 				catch (Exception)
 				{
 					Console.WriteLine("Sending image order ID " + orderId + " failed.");
+					m_iCount--;
 				}
 			}
 
@@ -887,7 +887,7 @@ namespace RimageCSharp
 				att = document.CreateAttribute("DeleteMergeFileOnCompletion");
 				att.Value = UserData.BTW_DELETE_MERGE_FILE_ON_COMPLETION;
 				labelBtwFileNode.Attributes.SetNamedItem(att);
-				if(ParseXML(document.OuterXml) == null)
+				if(ParseXML(ResetDTD(document.OuterXml)) == null)
 				{
 					Console.WriteLine("Validating created Production Order XML failed. Shut down in 5 seconds.");
 					Thread.Sleep(5000);

@@ -94,6 +94,27 @@ namespace SampleTests
 			Assert.StartsWith("Failed to setup connection with localhost at port 2506\n", output);
 		}
 
+		[Fact]
+		public void ClientEndsWhenTheServerRejectsEveryOrder()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, int.Parse(UserData.USER_PORT));
+			server.Start();
+			try
+			{
+				// The server resets the connection as soon as it takes it.
+				Task.Run(() => server.AcceptTcpClient().Client.Close(0));
+
+				string output = RunClient("", 0);
+
+				Assert.Equal(3, Count(output, @"Sending image order ID sampleOrder0\d failed\."));
+				Assert.EndsWith("The application will be shut down in 5 seconds.\n", output);
+			}
+			finally
+			{
+				server.Stop();
+			}
+		}
+
 		private static readonly Type Sample = typeof(RimageCSharp.CSharpSample);
 
 		private static object StaticField(string name)
@@ -143,6 +164,24 @@ namespace SampleTests
 			Assert.DoesNotContain("sent", output);
 			Assert.Equal(0, (int)StaticField("m_iCount"));
 			Assert.Empty(orders);
+		}
+
+		[Fact]
+		public void UnreadableMessagesAreDropped()
+		{
+			IServerEventListener listener = (IServerEventListener)Activator.CreateInstance(
+				Sample.GetNestedType("CMyServerEventListener", BindingFlags.NonPublic));
+
+			string output = Capture("", () =>
+			{
+				// Cut short.
+				new RimageCSharp.CSharpSample.CImageOrderStatusListener().OnStatus(Message("ImageOrderStatus",
+					"<ImageOrderStatus OrderId=\"sampleOrder01\"><Status State=\"IN_PROGRESS\"/>"));
+				// No DTD for it in stubs/XML.
+				listener.OnServerAlert(Message("PrinterDialog", "<PrinterDialog ID=\"D8\" ServerId=\"S1\"/>"));
+			});
+
+			Assert.Equal("", output);
 		}
 
 		[Theory]
