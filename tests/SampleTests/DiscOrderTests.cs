@@ -82,6 +82,7 @@ namespace SampleTests
 				finally
 				{
 					server.Kill();
+					server.WaitForExit();
 				}
 			}
 		}
