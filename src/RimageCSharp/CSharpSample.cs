@@ -268,7 +268,7 @@ namespace RimageCSharp
 				try
 				{
 					// SubmitOrder can throw exceptions so it needs to be wrapped in it's own try.
-					CImageOrderDescription imageOrder = (CImageOrderDescription)(CDescription)
+					CImageOrderDescription imageOrder = (CImageOrderDescription)
 						COrderManager.GetInstance().SubmitOrder(CreateImageOrder(orderId),
 						new CImageOrderStatusListener());
 
@@ -703,7 +703,7 @@ namespace RimageCSharp
 							try
 							{
 								// SubmitOrder can throw exceptions so it needs to be wrapped in it's own try.
-								CProductionOrderDescription productionOrder = (CProductionOrderDescription)(CDescription)
+								CProductionOrderDescription productionOrder = (CProductionOrderDescription)
 									COrderManager.GetInstance().SubmitOrder(prodOrdXml,
 									new CProductionOrderStatusListener());
 								// Store order description to the hashtable, using order ID as the key.

@@ -22,11 +22,7 @@ namespace Rimage.Client.Api
 		void OnStatus(string receivedXmlOrderStatus);
 	}
 
-	public class CDescription
-	{
-	}
-
-	public class COrderDescription : CDescription
+	public class COrderDescription
 	{
 		public COrderDescription(string orderType, string orderId)
 		{
