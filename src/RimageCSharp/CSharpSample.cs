@@ -54,18 +54,18 @@ namespace RimageCSharp
 		/// Reset the DOCTYPE SYSTEM declaration in the given XML 
 		/// so that the parser can locate the DTD file.
 		/// </summary>
-		private static string ResetDTD(string str)
+		private static string ResetDTD(string xml)
 		{
-			int index = str.IndexOf("SYSTEM");
-			string str1 = str.Substring(0, index + 8);
-			int indexD = str.IndexOf(".dtd");
-			string str2 = str.Substring(0, indexD);
-			int indexX = str2.LastIndexOf("\\");
-			if (indexX == -1)
-				indexX = str2.LastIndexOf("/");
-			string str3 = str2.Substring(indexX + 1);
-			string str4 = str.Substring(indexD);
-			return (str1 + UserData.WORKING_FOLDER + str3 + str4);
+			int systemIndex = xml.IndexOf("SYSTEM");
+			string head = xml.Substring(0, systemIndex + 8);
+			int dtdIndex = xml.IndexOf(".dtd");
+			string beforeDtd = xml.Substring(0, dtdIndex);
+			int slashIndex = beforeDtd.LastIndexOf("\\");
+			if (slashIndex == -1)
+				slashIndex = beforeDtd.LastIndexOf("/");
+			string dtdName = beforeDtd.Substring(slashIndex + 1);
+			string tail = xml.Substring(dtdIndex);
+			return (head + UserData.WORKING_FOLDER + dtdName + tail);
 		}
 
 		/// <summary>
