@@ -106,18 +106,16 @@ namespace RimageCSharp
 		/// </summary>
 		private static string GetElementAtt(XmlDocument document, string tagName, string attribute)
 		{
-			XmlNodeList nodeList1 = document.GetElementsByTagName(tagName);
+			XmlNodeList nodeList = document.GetElementsByTagName(tagName);
+			for (int i = 0; i < nodeList.Count; i++)
 			{
-				for (int i = 0; i < nodeList1.Count; i++)
-				{
-					XmlNode node1 = nodeList1.Item(i);
-					XmlNamedNodeMap nodeList2 = node1.Attributes;
-					if (nodeList2 == null)
-						continue;
-					XmlNode node2 = nodeList2.GetNamedItem(attribute);
-					if (node2 != null)
-						return node2.Value;
-				}
+				XmlNode node = nodeList.Item(i);
+				XmlNamedNodeMap attributes = node.Attributes;
+				if (attributes == null)
+					continue;
+				XmlNode attributeNode = attributes.GetNamedItem(attribute);
+				if (attributeNode != null)
+					return attributeNode.Value;
 			}
 			return "";
 		}
